@@ -215,7 +215,7 @@ namespace Quiver
             if (this == Gear)
                 for (int i = 0; i < Grid.m_elements.Count; i++)
                 {
-                    bool slot = GearStore.SlotAt(i) != UtilityType.None;
+                    bool slot = GearStore.SlotAt(i) != GearSlot.None;
                     if (Grid.m_elements[i].gameObject.activeSelf != slot)
                         Grid.m_elements[i].gameObject.SetActive(slot);
                 }

@@ -94,7 +94,7 @@ internal class PouchHud : MonoBehaviour
         _count.normal.textColor = Color.white;
     }
 
-    private static void DrawSprite(Sprite sprite, Rect rect)
+    internal static void DrawSprite(Sprite sprite, Rect rect)
     {
         if (sprite == null) return;
         Texture texture = sprite.texture;
@@ -104,7 +104,7 @@ internal class PouchHud : MonoBehaviour
         GUI.DrawTextureWithTexCoords(rect, texture, new Rect(uv.x / texture.width, uv.y / texture.height, uv.width / texture.width, uv.height / texture.height));
     }
 
-    private static void Shadowed(Rect rect, string text, GUIStyle style)
+    internal static void Shadowed(Rect rect, string text, GUIStyle style)
     {
         // The style is shared, so its colour is restored after the shadow pass.
         Color saved = style.normal.textColor;
