@@ -145,12 +145,14 @@ public static class Host
         Print("quiver", Items(QuiverStore.Inventory));
         Print("gear", $"{GearStore.Inventory.GetWidth()}x{GearStore.Inventory.GetHeight()} " + Items(GearStore.Inventory));
         Print("quickslots", Items(PouchStore.Inventory));
+        if (Gui.m_currentContainer != null) Print(Gui.m_currentContainer.gameObject.name.ToLower(), Items(Gui.m_currentContainer.GetInventory()));
         Print("worn", string.Join(", ", P.WornItems().Select(i => i.m_shared.m_name).Concat(GearStore.ExtraUtilities.Select(i => i.m_shared.m_name + " (extra)"))));
         Print("weight", $"{P.GetInventory().GetTotalWeight():0.##} of {P.GetMaxCarryWeight():0}, equipment {P.GetEquipmentWeight():0.##}");
         Print("effects", string.Join(", ", P.m_statusEffects.Select(e => e.m_name)) + "; foods: " + string.Join(", ", P.m_foods));
         Print("modifiers", string.Join(", ", Player.s_equipmentModifierSourceFields.Select((f, i) => $"{f.Name} {P.m_equipmentModifierValues[i]:0.##}")));
         foreach (var panel in ExtraPanel.All)
             Print("panel", $"{panel.Id} {(panel.Visible ? "shown" : "hidden")} at {panel.TopLeft()} size {panel.Size}, connected to '{panel.DockTarget(out var side)?.Id}{(side == null ? "" : ":" + side)}'");
+        Print("player", $"look {P.m_lookYaw}, hand items hidden {P.m_handItemsHidden}, sitting {P.m_sitting}, walking {P.m_walking}, auto pickup {P.m_autoPickup}");
         Print("messages", string.Join(" | ", MessageHud.s_messages.TakeLast(5)));
         // A label drawn with its shadow right before it is printed once.
         foreach (var call in GUI.Drawn.Where((c, i) => i + 1 == GUI.Drawn.Count || c.Kind != "label" || GUI.Drawn[i + 1].Text != c.Text)) Print("drawn", call);

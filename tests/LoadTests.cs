@@ -18,5 +18,24 @@ namespace Quiver.Tests
             Assert.Contains("DalnoDor 2.1.1 loaded", Out.ToString());
             Assert.DoesNotContain("Error", Out.ToString());
         }
+
+        [Fact]
+        public void ConfigEdit_AppliesAboutHalfASecondLater_Clamped()
+        {
+            Start();
+            Run("open");
+            SetConfig("UtilitySlots", "3");
+            Run("frames 2");
+            Assert.Equal(3, GearStore.Inventory.GetHeight());
+            Run("wait 1.5");
+            Assert.Equal(4, GearStore.Inventory.GetHeight());
+            Assert.Equal(8, ExtraPanel.Gear.Grid.m_elements.Count);
+            Assert.Equal("Utility slots: 3", LastMessage);
+
+            SetConfig("UtilitySlots", "9");
+            Run("wait 1.5");
+            Assert.Equal(4, Plugin.UtilitySlots.Value);
+            Assert.Equal(5, GearStore.Inventory.GetHeight());
+        }
     }
 }
