@@ -64,7 +64,10 @@ namespace Quiver.Tests
             Run("hold LeftShift", "hold R", "mouse -15 -9", "release R");
             Assert.Equal("FireArrow", P.GetAmmoItem().m_shared.m_name);
             Plugin.RadialSensitivity.Value = 5f;
-            Run("hold R", "mouse -15 -9", "release R", "release LeftShift");
+            Plugin.RadialScale.Value = 2f;
+            Run("hold R", "mouse -15 -9");
+            Assert.Contains(UnityEngine.GUI.Drawn, c => c.Kind == "texture" && c.Rect.width == 120f);
+            Run("release R", "release LeftShift");
             Assert.Equal("BronzeArrow", P.GetAmmoItem().m_shared.m_name);
             Assert.False(RadialMenu.IsOpen);
         }
