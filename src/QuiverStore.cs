@@ -59,13 +59,8 @@ namespace Quiver
         public static void StoreFromInventory(Player player, ItemDrop.ItemData item)
         {
             var from = player.GetInventory();
-            foreach (var existing in new List<ItemDrop.ItemData>(Inventory.GetAllItems()))
-            {
-                if (!from.ContainsItem(item)) break;
-                if (existing.m_shared.m_name != item.m_shared.m_name || existing.m_quality != item.m_quality) continue;
-                var space = Mathf.Min(existing.m_shared.m_maxStackSize - existing.m_stack, item.m_stack);
-                if (space > 0) Inventory.MoveItemToThis(from, item, space, existing.m_gridPos.x, existing.m_gridPos.y);
-            }
+            if (TopUp(Inventory, item)) from.RemoveItem(item);
+            else from.Changed(false, false);
             for (var y = 0; y < Inventory.GetHeight() && from.ContainsItem(item); y++)
                 if (Inventory.GetItemAt(0, y) == null) Inventory.MoveItemToThis(from, item, item.m_stack, 0, y);
             if (from.ContainsItem(item)) player.Message(MessageHud.MessageType.Center, "The quiver is full");
@@ -101,10 +96,7 @@ namespace Quiver
             // The equipped stack ran out: AutoRefill equips the next one, the same arrow first.
             if (item.m_stack <= 0 && Owner.GetAmmoItem() == item && Plugin.ModEnabled.Value && Plugin.AutoRefill.Value)
             {
-                ItemDrop.ItemData next = null;
-                foreach (var stack in Inventory.GetAllItems())
-                    if (stack.m_shared.m_ammoType == item.m_shared.m_ammoType && (next == null || (stack.m_shared.m_name == item.m_shared.m_name && next.m_shared.m_name != item.m_shared.m_name)))
-                        next = stack;
+                var next = Inventory.GetAllItems().Find(stack => stack.m_shared.m_name == item.m_shared.m_name) ?? Inventory.GetAmmoItem(item.m_shared.m_ammoType);
                 if (next != null) Owner.EquipItem(next, false);
             }
             return true;

@@ -28,7 +28,6 @@ public class StatusEffect
 
 public class ItemDrop : MonoBehaviour
 {
-    public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
     public ItemData m_itemData;
 
     // Drops the item on the ground at the position.
@@ -39,7 +38,6 @@ public class ItemDrop : MonoBehaviour
         drop.m_itemData.m_stack = amount;
         drop.m_itemData.m_equipped = false;
         drop.transform.position = position;
-        s_instances.Add(drop);
         System.Console.WriteLine($"{item.m_shared.m_name} x{amount} lies on the ground");
         return drop;
     }

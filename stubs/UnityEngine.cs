@@ -132,9 +132,6 @@ namespace UnityEngine
             foreach (Transform child in transform) found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
             return found.ToArray();
         }
-
-        public static GameObject Find(string name) =>
-            EngineLoop.Behaviours.Select(b => b.gameObject).FirstOrDefault(g => g != null && g.name == name && g.activeInHierarchy);
     }
 
     public class Transform : Component, IEnumerable
@@ -262,7 +259,6 @@ namespace UnityEngine
     {
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         public static float unscaledTime => (float)Clock.Elapsed.TotalSeconds;
-        public static int frameCount { get; internal set; }
     }
 
     // The host's side of the engine (stand-in only): it sets the input state and runs frames.
@@ -278,7 +274,6 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
-            Time.frameCount++;
             foreach (var step in new[] { "Update", "LateUpdate" }) Each(step);
             GUI.Drawn.Clear();
             Each("OnGUI");
