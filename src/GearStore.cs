@@ -236,9 +236,10 @@ namespace Quiver
 
                 // Worn from the backpack means the piece moves into the grid. Otherwise the cell's
                 // piece is put back on; this waits while an attack runs and is retried on a later
-                // frame.
+                // frame. A piece worn from neither (dragged out of its cell into a chest) is taken off.
                 if (worn != null && main.ContainsItem(worn)) MoveIntoSlot(p, worn, cell, wearing);
                 else if (wearing != null && !p.InAttack()) p.EquipItem(wearing, false);
+                else if (worn != null && !Inventory.ContainsItem(worn)) p.UnequipItem(worn, false);
             }
             SyncExtraUtilities(p);
         }

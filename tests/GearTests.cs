@@ -29,6 +29,11 @@ namespace Quiver.Tests
             Run("equip LeatherHelmet", "give Wood 1550", "click gear 0 0 right");
             Assert.Equal("$inventory_full", LastMessage);
             Assert.Equal("LeatherHelmet", P.m_helmetItem.m_shared.m_name);
+
+            // Dragged out of its cell into the chest, the piece is no longer worn.
+            Run("open chest", "click gear 0 0", "click chest 4 1");
+            Assert.Equal("BronzeHelmet x1, LeatherHelmet x1", Items(Host.Chest.GetInventory()));
+            Assert.Null(P.m_helmetItem);
         }
 
         [Fact]
