@@ -212,6 +212,7 @@ namespace Quiver
         /// into its gear cell (the piece it replaces goes to a free extra utility cell or back
         /// to the backpack), and a piece sitting in a cell that isn't worn is put on again
         /// once no attack is running.
+        /// A worn piece that is in neither (dragged into a chest) is taken off.
         /// </summary>
         public static void Sync(Player p)
         {
