@@ -174,7 +174,7 @@ namespace Quiver
                 {
                     // Extra utilities are worn only through m_equipped, not vanilla, which is why
                     // the flag is also cleared explicitly below.
-                    if (((Humanoid)player).IsItemEquiped(item)) ((Humanoid)player).UnequipItem(item, false);
+                    if (player.IsItemEquiped(item)) player.UnequipItem(item, false);
                     item.m_equipped = false;
                     SaveData.GiveBack(player, item);
                 }
@@ -251,7 +251,7 @@ namespace Quiver
         /// </summary>
         private static void MoveIntoSlot(Player p, ItemDrop.ItemData worn, Vector2i pos, ItemDrop.ItemData previous)
         {
-            var inv = ((Humanoid)p).GetInventory();
+            var inv = p.GetInventory();
             var from = worn.m_gridPos;
             // Removing the worn piece first frees its old backpack spot, so a displaced piece can
             // take exactly that position.
@@ -383,7 +383,7 @@ namespace Quiver
             // A piece that isn't in the grid needs no move, so the upgrade goes ahead.
             if (item == null || !Inventory.ContainsItem(item)) return true;
 
-            var inv = ((Humanoid)p).GetInventory();
+            var inv = p.GetInventory();
             var pos = inv.FindEmptySlot(true);
             if (pos.x < 0)
             {
