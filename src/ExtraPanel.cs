@@ -86,14 +86,14 @@ namespace Quiver
                 () => GearStore.Inventory,
                 () => Plugin.GearEnabled.Value,
                 PanelArt.Board),
-                cols: 2, rows: GearStore.RowsFor(Plugin.UtilitySlots.Value), padX: 10f, top: 10f, bottom: 10f,
+                cols: GearStore.Columns, rows: GearStore.RowsFor(Plugin.UtilitySlots.Value), padX: 10f, top: 10f, bottom: 10f,
                 rightClick: item => GearStore.TakeOff(Player.m_localPlayer, item, Player.m_localPlayer.GetInventory()));
 
             Pouch = Build(gui, new ExtraPanel("QuickSlots", Plugin.PouchDock, Plugin.PouchX, Plugin.PouchY,
                 () => PouchStore.Inventory,
                 () => Plugin.PouchEnabled.Value,
                 PanelArt.Board),
-                cols: 3, rows: 2, padX: 10f, top: 10f, bottom: 10f,
+                cols: PouchStore.Columns, rows: 2, padX: 10f, top: 10f, bottom: 10f,
                 rightClick: item => PouchStore.Use(Player.m_localPlayer, item));
         }
 

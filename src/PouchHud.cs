@@ -20,7 +20,7 @@ internal class PouchHud : MonoBehaviour
     {
         if (ZInput.instance == null || !CanUse(player)) return;
         // Six slots are two rows of PouchStore.Columns: 0-2 are food and 3-5 are potions.
-        for (int index = 0; index < 6; index++)
+        for (int index = 0; index < Plugin.PouchKeys.Length; index++)
         {
             KeyCode key = PouchStore.KeyFor(index);
             // GetKeyDown is true only on the frame the key goes down, so holding it uses one item.
@@ -34,7 +34,7 @@ internal class PouchHud : MonoBehaviour
         // ModEnabled is checked here because the GetButtonDown patch calls this even when the mod
         // is off.
         if (!Plugin.ModEnabled.Value || ZInput.instance == null || !CanUse(Player.m_localPlayer)) return false;
-        for (int index = 0; index < 6; index++)
+        for (int index = 0; index < Plugin.PouchKeys.Length; index++)
         {
             KeyCode key = PouchStore.KeyFor(index);
             if (key != KeyCode.None && ZInput.GetKeyDown(key, false)) return true;
@@ -62,7 +62,7 @@ internal class PouchHud : MonoBehaviour
         float y = Screen.height - Plugin.HudY.Value * scale - box;
         _key.fontSize = Mathf.RoundToInt(13f * scale);
         _count.fontSize = Mathf.RoundToInt(13f * scale);
-        for (int slot = 0; slot < 6; slot++)
+        for (int slot = 0; slot < Plugin.PouchKeys.Length; slot++)
         {
             var rect = new Rect(x, y, box, box);
             ItemDrop.ItemData item = PouchStore.GetSlot(slot);
