@@ -122,23 +122,23 @@ namespace Quiver
             hit.alphaHitTestMinimumThreshold = 0.5f;
             go.AddComponent<PanelDragHandle>().Panel = panel;
 
-            var inv = UnityEngine.Object.Instantiate(tmpl.gameObject, panel.Root, false);
-            inv.name = panel.Id + "Grid";
-            var grid = inv.GetComponent<InventoryGrid>();
+            var clone = UnityEngine.Object.Instantiate(tmpl.gameObject, panel.Root, false);
+            clone.name = panel.Id + "Grid";
+            var grid = clone.GetComponent<InventoryGrid>();
             panel.Grid = grid;
 
             // The clone carries the player grid's slot elements and UI groups; these are removed
             // so the grid shares the player grid's group.
             foreach (Transform child in grid.m_gridRoot) UnityEngine.Object.Destroy(child.gameObject);
-            foreach (var handler in inv.GetComponentsInChildren<UIGroupHandler>(true))
+            foreach (var handler in clone.GetComponentsInChildren<UIGroupHandler>(true))
                 if (handler != tmpl.m_uiGroup) UnityEngine.Object.Destroy(handler);
             grid.m_uiGroup = tmpl.m_uiGroup;
             // Only a scrollbar inside the clone is hidden, never one shared with the player grid.
-            if (grid.m_scrollbar != null && grid.m_scrollbar.transform.IsChildOf(inv.transform))
+            if (grid.m_scrollbar != null && grid.m_scrollbar.transform.IsChildOf(clone.transform))
                 grid.m_scrollbar.gameObject.SetActive(false);
-            var bg = inv.GetComponent<Image>();
+            var bg = clone.GetComponent<Image>();
             if (bg != null) bg.enabled = false;
-            var rt = (RectTransform) inv.transform;
+            var rt = (RectTransform) clone.transform;
             rt.anchorMin = rt.anchorMax = new Vector2(0.5f, 1f);
             rt.pivot = new Vector2(0.5f, 1f);
             rt.anchoredPosition = new Vector2(0f, -top);

@@ -151,16 +151,16 @@ namespace Quiver
             // The grid is replaced either way; only the owner's pieces are carried into it.
             if (player == null || player != QuiverStore.Owner) return; // not the owner: nothing to carry over
 
-            var keep = new List<ItemDrop.ItemData>();
+            var misplaced = new List<ItemDrop.ItemData>();
             foreach (var item in old.GetAllItems())
             {
                 // A piece whose cell still takes it keeps its position. Shrinking from four
                 // utility slots to two turns cell (1, 3) into padding and drops row 4, so pieces
-                // there land in keep.
+                // there land in misplaced.
                 if (Accepts(item.m_gridPos, item)) Inventory.m_inventory.Add(item);
-                else keep.Add(item);
+                else misplaced.Add(item);
             }
-            foreach (var item in keep)
+            foreach (var item in misplaced)
             {
                 // Armour types have a single cell each, so only a utility piece can move to
                 // another cell.
@@ -231,15 +231,15 @@ namespace Quiver
             {
                 // Only the first cell of each slot type is compared with the vanilla worn item.
                 var cell = FirstPos(slot);
-                var wearing = Inventory.GetItemAt(cell.x, cell.y);
+                var inCell = Inventory.GetItemAt(cell.x, cell.y);
                 var worn = Worn(p, slot);
-                if (worn == wearing) continue;
+                if (worn == inCell) continue;
 
                 // Worn from the backpack means the piece moves into the grid. Otherwise the cell's
                 // piece is put back on; this waits while an attack runs and is retried on a later
                 // frame. A piece worn from neither (dragged out of its cell into a chest) is taken off.
-                if (worn != null && main.ContainsItem(worn)) MoveIntoSlot(p, worn, cell, wearing);
-                else if (wearing != null && !p.InAttack()) p.EquipItem(wearing, false);
+                if (worn != null && main.ContainsItem(worn)) MoveIntoSlot(p, worn, cell, inCell);
+                else if (inCell != null && !p.InAttack()) p.EquipItem(inCell, false);
                 else if (worn != null && !Inventory.ContainsItem(worn)) p.UnequipItem(worn, false);
             }
             SyncExtraUtilities(p);
