@@ -1,11 +1,6 @@
 using System;
-using System.Linq;
-using System.Reflection.Emit;
 using HarmonyLib;
-using BepInEx.Logging;
 using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
 
 namespace Quiver
 {

@@ -1,9 +1,4 @@
-using System.Reflection.Emit;
 using HarmonyLib;
-using BepInEx.Logging;
-using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
 
 namespace Quiver
 {
