@@ -144,8 +144,8 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
         public Vector3 position
         {
-            get => m_parent == null ? localPosition : (Vector3)(m_parent.position + localPosition);
-            set => localPosition = m_parent == null ? value : (Vector3)(value - m_parent.position);
+            get => m_parent == null ? localPosition : m_parent.position + localPosition;
+            set => localPosition = m_parent == null ? value : value - m_parent.position;
         }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
